@@ -71,12 +71,20 @@ namespace SYTANOR.Hosted.Client
             set;
         }
     }
+    public class UrlProperty
+    {
+        public string url
+        {
+            get;
+            set;
+        }
+    }
     /// <summary>
     /// Wraps the list so it matches the nesting of the server's resource description.
     /// </summary>
     public class AppResource
     {
-        public List<App> Resource
+        public List<App> resource
         {
             get;
             set;
@@ -87,7 +95,7 @@ namespace SYTANOR.Hosted.Client
     /// </summary>
     public class AppResourceList
     {
-        public AppResource Resources
+        public AppResource resources
         {
             get;
             set;
@@ -96,7 +104,7 @@ namespace SYTANOR.Hosted.Client
         {
             // Returns the first app whose id or title equals the value, or null when the list or
             // its resources are absent; an id match is not preferred over an earlier title match.
-            return Resources?.Resource?.FirstOrDefault(a => a.id == value || a.title == value);
+            return resources?.resource?.FirstOrDefault(a => a.id == value || a.title == value);
         }
         public List<Service.API.Models.RDPApp> RDPApps
         {

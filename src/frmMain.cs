@@ -447,7 +447,7 @@ namespace SYTANOR.Hosted.Client
 
                 //Delete ica file, if it exists, before doing anything else.
                 WriteDebug($"Deleting {app.id}.ica if it exists already.", DebugLevel.Info);
-                var icaFile = Path.Combine(config.citrixAppFolder, $"{app.id}.ica");
+                var icaFile = Path.Combine(config.CitrixAppFolder, $"{app.id}.ica");
                 if (File.Exists(icaFile))
                 {
                     File.Delete(icaFile);
@@ -682,6 +682,7 @@ namespace SYTANOR.Hosted.Client
                         {
                             MessageBox.Show("Unable to launch application. Please try again.", "Error Launching");
                             listView.Enabled = true;
+                            return;
                         }
                     }
                 }
@@ -709,7 +710,7 @@ namespace SYTANOR.Hosted.Client
 
                 if (item.SelectedItems.Count > 0)
                 {
-                    await LaunchApp(apps.GetAppById(item.SelectedItems[0].Name));
+                    await LaunchApp(apps.GetCitrixAppByIDOrTitle(item.SelectedItems[0].Name));
                 }
 
                 listView.Enabled = true;
@@ -765,7 +766,7 @@ namespace SYTANOR.Hosted.Client
         {
             if (listView.SelectedItems.Count > 0)
             {
-                var app = apps.GetAppById(listView.SelectedItems[0].Name);
+                var app = apps.GetCitrixAppByIDOrTitle(listView.SelectedItems[0].Name);
                 if (app != null)
                 {
                     config.CreateDesktopShortcut(app.id, app.title);
@@ -777,7 +778,7 @@ namespace SYTANOR.Hosted.Client
         {
             if (listView.SelectedItems.Count > 0)
             {
-                var app = apps.GetAppById(listView.SelectedItems[0].Name);
+                var app = apps.GetCitrixAppByIDOrTitle(listView.SelectedItems[0].Name);
                 if (app != null)
                 {
                     config.CreateStartmenuShortcut(app.id, app.title);
@@ -787,7 +788,7 @@ namespace SYTANOR.Hosted.Client
 
         private async void checkForUpdatesToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (cfg.ValidCredentials())
+            if (cfg.ValidCredentials)
             {
                 await CheckForUpdate();
                 UpdateStatus();
@@ -800,7 +801,7 @@ namespace SYTANOR.Hosted.Client
 
         private async Task<bool> AutomaticCheckForUpdate()
         {
-            if (cfg.ValidCredentials())
+            if (cfg.ValidCredentials)
             {
                 string fullUsername = string.Empty;
                 if (!cfg.username.Contains("@"))
@@ -841,7 +842,7 @@ namespace SYTANOR.Hosted.Client
         private async Task<bool> CheckForUpdate()
         {
             UpdateStatus("Checking for updates...");
-            if (cfg.ValidCredentials())
+            if (cfg.ValidCredentials)
             {
                 string fullUsername = string.Empty;
                 if (!cfg.username.Contains("@"))
