@@ -33,9 +33,14 @@ namespace SYTANOR.Hosted.Client.Tests
             Answer = f => f.DialogResult = DialogResult.Yes;
         }
 
-        public LauncherConfig Config => File.Exists(new LauncherConfig().LocalAppFolder("settings.json"))
-            ? Newtonsoft.Json.JsonConvert.DeserializeObject<LauncherConfig>(File.ReadAllText(new LauncherConfig().LocalAppFolder("settings.json")))
-            : new LauncherConfig();
+        public LauncherConfig Config
+        {
+            get
+            {
+                var settings = new LauncherConfig().LocalAppFolder("settings.json");
+                return File.Exists(settings) ? Newtonsoft.Json.JsonConvert.DeserializeObject<LauncherConfig>(File.ReadAllText(settings)) : new LauncherConfig();
+            }
+        }
 
         /// <summary>
         /// Saves the settings and credential the settings dialog would.
