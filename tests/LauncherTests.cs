@@ -22,9 +22,9 @@ namespace SYTANOR.Hosted.Client.Tests
 
         private string InFolder(params string[] path) => Path.Combine(new[] { launcher.Folder }.Concat(path).ToArray());
 
-        private void Refresh()
+        private void Refresh(string password = "alice-secret")
         {
-            launcher.SignIn("alice", "alice-secret");
+            launcher.SignIn("alice", password);
             launcher.Run(async () =>
             {
                 await launcher.Call("Initialize");
@@ -116,12 +116,7 @@ namespace SYTANOR.Hosted.Client.Tests
         [Fact]
         public void Refresh_WithAWrongPassword_SaysTheGatewayRefused_AndListsNothing()
         {
-            launcher.SignIn("alice", "wrong");
-            launcher.Run(async () =>
-            {
-                await launcher.Call("Initialize");
-                await launcher.Call("RefreshApps");
-            });
+            Refresh("wrong");
             Assert.Equal("Unable to authenticate to gateway.", Status);
             Assert.Empty(Listed);
         }
