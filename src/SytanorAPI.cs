@@ -51,24 +51,30 @@ namespace SYTANOR.Hosted.Client
                 } catch {
                     return xDoc.OuterXml.ToString();
                 }
+                if (rkyTLSKey == null) {
+                    return xDoc.OuterXml.ToString();
+                }
 
-                foreach (string rkyName in rkyTLSKey.GetSubKeyNames()) {
-                    XmlElement rkyProt = xDoc.CreateElement(rkyName.Replace(" ", ""));
-                    xProtocols.AppendChild(rkyProt);
+                using (rkyTLSKey) {
+                    foreach (string rkyName in rkyTLSKey.GetSubKeyNames()) {
+                        XmlElement rkyProt = xDoc.CreateElement(rkyName.Replace(" ", ""));
+                        xProtocols.AppendChild(rkyProt);
 
-                    try {
-                        RegistryKey rkyClient = rkyTLSKey.OpenSubKey($@"{rkyName}\Client");
-                        object T = rkyClient.GetValue("Enabled");
-                        if (T != null) {
-                            rkyProt.AppendChild(xDoc.CreateElement("Enabled"));
-                            rkyProt["Enabled"].InnerText = T.ToString();
+                        try {
+                            using (RegistryKey rkyClient = rkyTLSKey.OpenSubKey($@"{rkyName}\Client")) {
+                                object T = rkyClient.GetValue("Enabled");
+                                if (T != null) {
+                                    rkyProt.AppendChild(xDoc.CreateElement("Enabled"));
+                                    rkyProt["Enabled"].InnerText = T.ToString();
+                                }
+                                T = rkyClient.GetValue("DisabledByDefault");
+                                if (T != null) {
+                                    rkyProt.AppendChild(xDoc.CreateElement("DisabledByDefault"));
+                                    rkyProt["DisabledByDefault"].InnerText = T.ToString();
+                                }
+                            }
+                        }catch {
                         }
-                        T = rkyClient.GetValue("DisabledByDefault");
-                        if (T != null) {
-                            rkyProt.AppendChild(xDoc.CreateElement("DisabledByDefault"));
-                            rkyProt["DisabledByDefault"].InnerText = T.ToString();
-                        }
-                    }catch {
                     }
                 }
                 return xDoc.OuterXml.ToString();
@@ -83,16 +89,17 @@ namespace SYTANOR.Hosted.Client
         /// <returns>String containing relevant registry items concated with Environment.OSVersion</returns>
         private string GetWinVer() {
             try {
-                RegistryKey rkyWinVer = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\");
-                var T = new StringBuilder(64);
-                object O = rkyWinVer.GetValue("ProductName");
-                if (O != null) { T.Append($"ProductName: {O.ToString()}; "); }
-                O = rkyWinVer.GetValue("ReleaseId");
-                if (O != null) { T.Append($"ReleaseID: {O.ToString()}; "); }
-                O = rkyWinVer.GetValue("CurrentBuild");
-                if (O != null) { T.Append($"CurrentBuild: {O.ToString()}; "); }
-                T.Append($"Environment.OSVer: {System.Environment.OSVersion}.");
-                return T.ToString();
+                using (RegistryKey rkyWinVer = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\")) {
+                    var T = new StringBuilder(64);
+                    object O = rkyWinVer.GetValue("ProductName");
+                    if (O != null) { T.Append($"ProductName: {O.ToString()}; "); }
+                    O = rkyWinVer.GetValue("ReleaseId");
+                    if (O != null) { T.Append($"ReleaseID: {O.ToString()}; "); }
+                    O = rkyWinVer.GetValue("CurrentBuild");
+                    if (O != null) { T.Append($"CurrentBuild: {O.ToString()}; "); }
+                    T.Append($"Environment.OSVer: {System.Environment.OSVersion}.");
+                    return T.ToString();
+                }
             }catch {
                 return $"Environment.OSVer: {System.Environment.OSVersion}.";
             }

@@ -31,6 +31,7 @@ namespace SYTANOR.Hosted.Client
         private string launchId = "";
         private bool requiredUpdate;
         private bool loginOk;
+        private readonly Font itemFont = new Font("Segoe UI", 14);
 
         private enum DebugLevel
         {
@@ -138,7 +139,7 @@ namespace SYTANOR.Hosted.Client
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message);
+                WriteDebug($"Unable to load settings.json: {ex.Message}", DebugLevel.Warning);
             }
         }
 
@@ -176,13 +177,13 @@ namespace SYTANOR.Hosted.Client
                 listView.Items.Clear();
                 images.Images.Clear();
 
-                var missingImages = apps?.resources.resource.Where(p => !File.Exists(config.LocalAppFolder($"{p.id}.ico"))).ToList();
-                if (missingImages.Any())
+                var missingImages = apps?.resources?.resource?.Where(p => !File.Exists(config.LocalAppFolder($"{p.id}.ico"))).ToList();
+                if (missingImages?.Any() == true)
                 {
                     await LoadImages(missingImages);
                 }
 
-                foreach (App app in apps?.resources?.resource)
+                foreach (App app in apps?.resources?.resource ?? new List<App>())
                 {
                     WriteDebug($"Loading app: {app.id}", DebugLevel.Info);
                     if (File.Exists(config.LocalAppFolder($"{app.id}.ico")))
@@ -198,7 +199,7 @@ namespace SYTANOR.Hosted.Client
                         Text = app.title,
                         Name = app.id,
                         ToolTipText = app.summary,
-                        Font = new Font("Segoe UI", 14),
+                        Font = itemFont,
                         ImageKey = $"{app.id}.ico",
                     });
                     WriteDebug("App loaded.", DebugLevel.Success);
@@ -219,6 +220,10 @@ namespace SYTANOR.Hosted.Client
                 using (CitrixRequest req = new CitrixRequest(cfg))
                 {
                     await DoLogin(req);
+                    if (!loginOk)
+                    {
+                        return;
+                    }
 
                     WriteDebug("Retrieving missing image icons for apps.", DebugLevel.Info);
                     UpdateStatus("Getting app icons...");
@@ -666,7 +671,7 @@ namespace SYTANOR.Hosted.Client
             if (!string.IsNullOrEmpty(launchId) && !requiredUpdate)
             {
                 listView.Enabled = false;
-                foreach (var app in apps?.resources?.resource)
+                foreach (var app in apps?.resources?.resource ?? new List<App>())
                 {
                     if (app.id == launchId)
                     {
@@ -687,6 +692,7 @@ namespace SYTANOR.Hosted.Client
                     }
                 }
                 MessageBox.Show("Unable to launch specified application. Application not found.", "Error Launching");
+                listView.Enabled = true;
             }
         }
 
@@ -727,7 +733,7 @@ namespace SYTANOR.Hosted.Client
             {
                 if (txtDebug.Text.Length > 0)
                 {
-                    txtDebug.SelectionStart = txtDebug.Text.Length - 1;
+                    txtDebug.SelectionStart = txtDebug.Text.Length;
                 }
 
                 s = $"{DateTime.Now} - {s}\n";

@@ -153,7 +153,7 @@ namespace SYTANOR.Hosted.Client.Tests
         }
 
         [Fact]
-        public void LaunchArgument_StartsTheLauncher_AndLaunchesThatApp()
+        public void LaunchArgument_StartsTheLauncher_AndLaunchesThatApp_OrSaysOnceWhyNot_AndFreesTheList()
         {
             Refresh();
             var exe = typeof(frmMain).Assembly.Location;
@@ -169,6 +169,24 @@ namespace SYTANOR.Hosted.Client.Tests
                 process.Kill();
             }
             Assert.Contains("ClientName=test-client", File.ReadAllText(InFolder("Ledger.ica")));
+
+            launcher.SignIn("alice", "wrong");
+            foreach (var id in new[] { "Ledger", "Payroll" })
+            {
+                launcher.Dialogs.Clear();
+                launcher.Run(async () =>
+                {
+                    launcher.SetField("launchId", id);
+                    await launcher.Call("frmMain_Shown", null, EventArgs.Empty);
+                    while (launcher.Dialogs.Count == 0)
+                    {
+                        await Task.Delay(100);
+                    }
+                    await Task.Delay(500);
+                });
+                Assert.Equal(new[] { "Error Launching" }, launcher.Dialogs);
+                Assert.True(((ListView)launcher.Field("listView")).Enabled);
+            }
         }
 
         [Fact]
