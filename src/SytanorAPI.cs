@@ -49,10 +49,10 @@ namespace SYTANOR.Hosted.Client
                 try {
                     rkyTLSKey = hklm.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\");
                 } catch {
-                    return xDoc.OuterXml.ToString();
+                    return xDoc.OuterXml;
                 }
                 if (rkyTLSKey == null) {
-                    return xDoc.OuterXml.ToString();
+                    return xDoc.OuterXml;
                 }
 
                 using (rkyTLSKey) {
@@ -62,22 +62,22 @@ namespace SYTANOR.Hosted.Client
 
                         try {
                             using (RegistryKey rkyClient = rkyTLSKey.OpenSubKey($@"{rkyName}\Client")) {
-                                object T = rkyClient.GetValue("Enabled");
-                                if (T != null) {
+                                object value = rkyClient.GetValue("Enabled");
+                                if (value != null) {
                                     rkyProt.AppendChild(xDoc.CreateElement("Enabled"));
-                                    rkyProt["Enabled"].InnerText = T.ToString();
+                                    rkyProt["Enabled"].InnerText = value.ToString();
                                 }
-                                T = rkyClient.GetValue("DisabledByDefault");
-                                if (T != null) {
+                                value = rkyClient.GetValue("DisabledByDefault");
+                                if (value != null) {
                                     rkyProt.AppendChild(xDoc.CreateElement("DisabledByDefault"));
-                                    rkyProt["DisabledByDefault"].InnerText = T.ToString();
+                                    rkyProt["DisabledByDefault"].InnerText = value.ToString();
                                 }
                             }
                         }catch {
                         }
                     }
                 }
-                return xDoc.OuterXml.ToString();
+                return xDoc.OuterXml;
             }catch(Exception ex) {
                 return ex.ToString();
             }
@@ -90,18 +90,18 @@ namespace SYTANOR.Hosted.Client
         private string GetWinVer() {
             try {
                 using (RegistryKey rkyWinVer = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\")) {
-                    var T = new StringBuilder(64);
-                    object O = rkyWinVer.GetValue("ProductName");
-                    if (O != null) { T.Append($"ProductName: {O.ToString()}; "); }
-                    O = rkyWinVer.GetValue("ReleaseId");
-                    if (O != null) { T.Append($"ReleaseID: {O.ToString()}; "); }
-                    O = rkyWinVer.GetValue("CurrentBuild");
-                    if (O != null) { T.Append($"CurrentBuild: {O.ToString()}; "); }
-                    T.Append($"Environment.OSVer: {System.Environment.OSVersion}.");
-                    return T.ToString();
+                    var winVer = new StringBuilder(64);
+                    object value = rkyWinVer.GetValue("ProductName");
+                    if (value != null) { winVer.Append($"ProductName: {value}; "); }
+                    value = rkyWinVer.GetValue("ReleaseId");
+                    if (value != null) { winVer.Append($"ReleaseID: {value}; "); }
+                    value = rkyWinVer.GetValue("CurrentBuild");
+                    if (value != null) { winVer.Append($"CurrentBuild: {value}; "); }
+                    winVer.Append($"Environment.OSVer: {Environment.OSVersion}.");
+                    return winVer.ToString();
                 }
             }catch {
-                return $"Environment.OSVer: {System.Environment.OSVersion}.";
+                return $"Environment.OSVer: {Environment.OSVersion}.";
             }
         }
         /// <summary>
@@ -111,16 +111,16 @@ namespace SYTANOR.Hosted.Client
         /// <param name="currentVersion">Version of the client</param>
         /// <param name="propertyName">The vendor defined property name</param>
         /// <returns>Result object will be returned, you may need to deserialize the ReturnObject property</returns>
-        public async Task<Service.SytanorAPI.Models.Result<GetVersionPropertyResult>> GetVersionProperty(Guid productId, string currentVersion, string propertyName)
+        public async Task<Result<GetVersionPropertyResult>> GetVersionProperty(Guid productId, string currentVersion, string propertyName)
         {
-            GetVersionPropertyArgs a = new GetVersionPropertyArgs
+            GetVersionPropertyArgs args = new GetVersionPropertyArgs
             {
                 ProductID = productId,
                 CurrentVersion = currentVersion,
                 PropertyName = propertyName
             };
 
-            return await CreateRequest<GetVersionPropertyArgs, GetVersionPropertyResult>("GetVersionProperty", a);
+            return await CreateRequest<GetVersionPropertyArgs, GetVersionPropertyResult>("GetVersionProperty", args);
         }
 
         /// <summary>
@@ -128,11 +128,11 @@ namespace SYTANOR.Hosted.Client
         /// </summary>
         /// <param name="productId">Guid of the product</param>
         /// <param name="currentVersion">Version of the client</param>
-        /// <param name="deviceKey">Device key of the client (GetDeviceKey on CryptoTools class)</param>
+        /// <param name="deviceKey">Device key of the client (DeviceKeyGenerator.GetDeviceKey)</param>
         /// <returns>CheckUpdateResult object will be returned in the Result object.</returns>
-        public async Task<Service.SytanorAPI.Models.Result<CheckUpdateResult>> CheckForUpdate(Guid productId, string currentVersion, string deviceKey)
+        public async Task<Result<CheckUpdateResult>> CheckForUpdate(Guid productId, string currentVersion, string deviceKey)
         {
-            CheckUpdateArgs a = new CheckUpdateArgs
+            CheckUpdateArgs args = new CheckUpdateArgs
             {
                 ProductID = productId,
                 CurrentVersion = currentVersion,
@@ -143,15 +143,15 @@ namespace SYTANOR.Hosted.Client
                 Protocols = GetTLSRegKeys()
             };
             
-            return await CreateRequest<CheckUpdateArgs, CheckUpdateResult>("UpdateCheck", a);
+            return await CreateRequest<CheckUpdateArgs, CheckUpdateResult>("UpdateCheck", args);
         }
 
-        private async Task<Service.SytanorAPI.Models.Result<T2>> CreateRequest<T1, T2>(string requestType, T1 body)
+        private async Task<Result<TResult>> CreateRequest<TBody, TResult>(string requestType, TBody body)
         {
             try
             {
                 
-                var r = new Request()
+                var request = new Request()
                 {
                     RequestType = requestType,
                     ADuserName = _ADUserName,
@@ -160,7 +160,7 @@ namespace SYTANOR.Hosted.Client
                     Body = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body)))
                 };
 
-                var serializedRequest = JsonConvert.SerializeObject(r);
+                var serializedRequest = JsonConvert.SerializeObject(request);
 
                 using (var client = new HttpClient())
                 {
@@ -168,18 +168,18 @@ namespace SYTANOR.Hosted.Client
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            return JsonConvert.DeserializeObject<Service.SytanorAPI.Models.Result<T2>>(await response.Content.ReadAsStringAsync());
+                            return JsonConvert.DeserializeObject<Result<TResult>>(await response.Content.ReadAsStringAsync());
                         }
                         else
                         {
-                            return new Service.SytanorAPI.Models.Result<T2>().HTTPFailure(response.StatusCode, response.ReasonPhrase);
+                            return new Result<TResult>().HTTPFailure(response.StatusCode, response.ReasonPhrase);
                         }
                     }
                 }
             }
             catch(Exception ex)
             {
-                return new Service.SytanorAPI.Models.Result<T2>().ExceptionFailure(ex.Message, ex.StackTrace);
+                return new Result<TResult>().ExceptionFailure(ex.Message, ex.StackTrace);
             }
         }
 
