@@ -443,7 +443,7 @@ namespace SYTANOR.Hosted.Client
 
         private async Task<bool> LaunchApp(App app)
         {
-            bool KeepStatus = true;
+            bool keepStatus = true;
             try
             {
                 WriteDebug($"Launching App: {app.id}.", DebugLevel.Heading);
@@ -586,7 +586,7 @@ namespace SYTANOR.Hosted.Client
                         UpdateStatus($"Launching {app.title}...");
 
                         Process.Start(icaFile);
-                        KeepStatus = false;
+                        keepStatus = false;
 
                         return true;
                     }
@@ -609,7 +609,7 @@ namespace SYTANOR.Hosted.Client
             }
             finally
             {
-                if (!KeepStatus)
+                if (!keepStatus)
                 {
                     UpdateStatus();
                 }
@@ -712,11 +712,9 @@ namespace SYTANOR.Hosted.Client
             if (e.Button == MouseButtons.Left)
             {
                 listView.Enabled = false;
-                ListView item = (ListView)sender;
-
-                if (item.SelectedItems.Count > 0)
+                if (listView.SelectedItems.Count > 0)
                 {
-                    await LaunchApp(apps.GetCitrixAppByIDOrTitle(item.SelectedItems[0].Name));
+                    await LaunchApp(apps.GetCitrixAppByIDOrTitle(listView.SelectedItems[0].Name));
                 }
 
                 listView.Enabled = true;
@@ -815,7 +813,7 @@ namespace SYTANOR.Hosted.Client
                     Match match = Regex.Match(apiUrl, "https://(devapi|api)[.](?'domain'.*)/ac");
                     if (match.Success)
                     {
-                        fullUsername = $"{cfg.username}@{match.Groups["domain"].ToString()}";
+                        fullUsername = $"{cfg.username}@{match.Groups["domain"]}";
                     }
                     else
                     {
@@ -856,7 +854,7 @@ namespace SYTANOR.Hosted.Client
                     Match match = Regex.Match(apiUrl, "https://[^.]*[.](.*)/ac");
                     if (match.Success)
                     {
-                        fullUsername = $"{cfg.username}@{match.Groups[1].ToString()}";
+                        fullUsername = $"{cfg.username}@{match.Groups[1]}";
                     }
                     else
                     {
@@ -890,7 +888,7 @@ namespace SYTANOR.Hosted.Client
                         if (check.ReturnObject.EnforcedInstallDate.HasValue && check.ReturnObject.EnforcedInstallWarningDays.HasValue)
                         {
                             DateTime promptStart = check.ReturnObject.EnforcedInstallDate.Value.AddDays((check.ReturnObject.EnforcedInstallWarningDays.Value < 0 ? 1 : -1) * check.ReturnObject.EnforcedInstallWarningDays.Value);
-                            if (check.ReturnObject.EnforcedInstallDate != null && check.ReturnObject.EnforcedInstallDate < System.DateTime.Now)
+                            if (check.ReturnObject.EnforcedInstallDate != null && check.ReturnObject.EnforcedInstallDate < DateTime.Now)
                             {
                                 MessageBox.Show("An update is required to continue. Press Ok to continue.", "Update Required");
                                 requiredUpdate = true;
