@@ -6,10 +6,10 @@ namespace SYTANOR.Hosted.Client.Service.FileDownloader.Models
         public string Message;
         public string MessageDetails;
         public string FilePath;
-        public FileResult Fail(string m)
+        public FileResult Fail(string message)
         {
             Failed = true;
-            Message = m;
+            Message = message;
             return this;
         }
         public FileResult Success(string path)
@@ -19,11 +19,11 @@ namespace SYTANOR.Hosted.Client.Service.FileDownloader.Models
 
             return this;
         }
-        public FileResult Exception(string m, string d)
+        public FileResult Exception(string message, string messageDetails)
         {
             Failed = true;
-            Message = m;
-            MessageDetails = d;
+            Message = message;
+            MessageDetails = messageDetails;
 
             return this;
         }

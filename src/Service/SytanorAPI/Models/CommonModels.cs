@@ -50,19 +50,19 @@ namespace SYTANOR.Hosted.Client.Service.SytanorAPI.Models
         public string Message;
         public string MessageDetails;
         public T  ReturnObject;
-        public Result<T> ExceptionFailure(string m, string mD)
+        public Result<T> ExceptionFailure(string message, string messageDetails)
         {
             this.Failed = true;
-            this.Message = m;
-            this.MessageDetails = mD;
+            this.Message = message;
+            this.MessageDetails = messageDetails;
 
             return this;
         }
 
-        public Result<T> UnknownFailure(string m)
+        public Result<T> UnknownFailure(string message)
         {
             this.Failed = true;
-            this.Message = m;
+            this.Message = message;
             return this;
         }
 
